@@ -186,6 +186,7 @@ namespace Eval_ADF72xx_USB
             if (m_usbDevices != null)
             {
                 m_usbDevices.Dispose();
+                m_usbDevices = null;     //PrepareDevice makes a new list
             }//if usbDevices not null
 
             if (m_usbMon != null)
@@ -310,7 +311,9 @@ namespace Eval_ADF72xx_USB
                 Thread.Sleep(10);
                 // Polling pauses while a message is waiting to be read or a solicited transfer is
                 // running. Otherwise this thread would take reply bytes meant for the command
-                // handlers.
+                // handlers. The flags are tested and the read done under the lock that the
+                // handlers set m_bExpectingSolicitedResp under.
+                lock (m_bufferLock)
                 if (!m_bHaveNewMessage && !m_bExpectingSolicitedResp)
                 {
                     iTemp = 1;
@@ -396,7 +399,7 @@ namespace Eval_ADF72xx_USB
         private void StopUnsolicitedMessageThread()
         {
             // Clearing this flag ends the polling loop after its current iteration. The thread is
-            // not joined.
+            // joined below, so it no longer touches the device once this returns.
             m_bUnsolicitedMessageActive = false;
             //do not assert line false now because we're not polling anymore.
 
@@ -414,10 +417,11 @@ namespace Eval_ADF72xx_USB
 
             if (m_thrUnsolicitedMessage != null)
             {
-                //if alive, release it
+                //if alive, wait for it to end, then release it
                 if (m_thrUnsolicitedMessage.IsAlive)
                 {
                     string sStatus = m_thrUnsolicitedMessage.ThreadState.ToString();
+                    m_thrUnsolicitedMessage.Join();
                     m_thrUnsolicitedMessage = null;
                 }
             }
@@ -489,7 +493,7 @@ namespace Eval_ADF72xx_USB
             lock (m_bufferLock)
             {
                 m_bExpectingSolicitedResp = true;
-            }//work around synchronization left open by thread fn.
+            }//the poller tests this flag and reads under the same lock.
 
             //print only what will be transferred.
             if (m_usbMon != null)
@@ -664,7 +668,7 @@ namespace Eval_ADF72xx_USB
             lock (m_bufferLock)
             {
                 m_bExpectingSolicitedResp = false;
-            }//work around synchronization left open by thread fn.
+            }//the poller tests this flag and reads under the same lock.
             if (b_bytesTransferred)
                 return 0;
             else
@@ -679,7 +683,7 @@ namespace Eval_ADF72xx_USB
             lock (m_bufferLock)
             {
                 m_bExpectingSolicitedResp = true;
-            }//work around synchronization left open by thread fn.
+            }//the poller tests this flag and reads under the same lock.
 
             if (m_usbMon != null)
             {
@@ -865,7 +869,7 @@ namespace Eval_ADF72xx_USB
             lock (m_bufferLock)
             {
                 m_bExpectingSolicitedResp = false;
-            }//work around synchronization left open by thread fn. 
+            }//the poller tests this flag and reads under the same lock. 
             if (b_bytesTransferred)
                 return 0;
             else
@@ -962,6 +966,10 @@ namespace Eval_ADF72xx_USB
         {
             if (b_CypressDevice)
             {
+                //After Reset_Device, list the devices again
+                if (m_usbDevices == null)
+                    m_usbDevices = new USBDeviceList(CyConst.DEVICES_CYUSB, m_evHandler);
+
                 //Try to find the device, if not found, there is no device to close
                 if (m_usbDevices.Count == 0)
                 {
