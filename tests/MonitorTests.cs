@@ -65,12 +65,18 @@ namespace Eval_ADF72xx_USB.Tests
                     + string.Concat(Enumerable.Repeat("62 ", 64)) + "\r\n";
                 WaitFor(() => Live(mon).Text == rows);
 
+                //Short lines: Mono's text box lays out one long line very slowly.
                 Part<Button>(mon, "Clear_btn").PerformClick();
-                mon.AddRawText(new string('x', 31999));
+                string line = new string('x', 98) + "\r\n";
+                string[] added = {
+                    string.Concat(Enumerable.Repeat(line, 319)) + new string('x', 97) + "\r\n",
+                    "7A ", string.Concat(Enumerable.Repeat(line, 4)) + new string('y', 96) + "\r\n", "w" };
+                mon.AddRawText(added[0]);
                 mon.AddTextAsHexPairs("z");
-                mon.AddRawText(new string('y', 498));
-                mon.AddRawText("w");
-                string kept = new string('x', 30999) + "7A " + new string('y', 498) + "w";
+                mon.AddRawText(added[2]);
+                mon.AddRawText(added[3]);
+                //31999 + 3 passes 32000 and drops 500; 32000 stays; 32001 drops 500 again.
+                string kept = string.Concat(added).Substring(1000);
                 WaitFor(() => Live(mon).Text == kept);
             }
         }
