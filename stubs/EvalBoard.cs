@@ -22,10 +22,10 @@ namespace Stubs
         static readonly List<EvalBoard> plugged = new List<EvalBoard>();
         static int lastHandle;
 
-        public readonly bool Cypress;
-        public readonly int Vid;
-        public readonly int Pid;
-        public readonly string Name;        //friendly name (Cypress) or serial number (FTDI)
+        internal readonly bool Cypress;
+        internal readonly int Vid;
+        internal readonly int Pid;
+        internal readonly string Name;        //friendly name (Cypress) or serial number (FTDI)
         internal readonly IntPtr Handle;
 
         readonly byte[] registers = new byte[256];
@@ -76,7 +76,7 @@ namespace Stubs
                 USBDeviceList.Notify(CyConst.DBT_DEVICEREMOVECOMPLETE, Handle);
         }
 
-        public bool IsPlugged
+        internal bool IsPlugged
         {
             get { lock (sync) return plugged.Contains(this); }
         }
