@@ -81,13 +81,10 @@ namespace Eval_ADF72xx_USB.Tests
         public void Spi_write_then_read_gives_back_the_data(bool cypress)
         {
             Probe dev = Open(cypress);
+            RoundTrip(dev, 0x10, new byte[] { 1, 2, 3 });
+
             byte[] rx = null;
             int rxLen = -1;
-            Assert.Equal(0, dev.SPIWrite(new byte[] { 0x10, 1, 2, 3 }, 4, ref rx, ref rxLen));
-            Assert.Equal(0, rxLen);
-            Assert.Equal(0, dev.SPIRead(new byte[] { 0x10 }, 1, 3, ref rx, ref rxLen));
-            Assert.Equal(new byte[] { 1, 2, 3 }, rx);
-
             byte[] data = Enumerable.Range(100, 20).Select(i => (byte)i).ToArray();
             Assert.Equal(0, dev.SPIWrite(new byte[] { 0x20 }.Concat(data).ToArray(), 21, ref rx, ref rxLen, true));
             Assert.Equal(0, dev.SPIRead(new byte[] { 0x20 }, 1, 20, ref rx, ref rxLen, true));
