@@ -593,7 +593,7 @@ namespace Eval_ADF72xx_USB
                         m_usbMon.AddRawText("\r\n");
                     }//m_usbMon
 
-                    if (iLen == 0 && iTemp > 0)                                    
+                    if (iLen == 0 && m_iInLen > 0)                                    
                     {
                         //find iLen if op1 received
                         int NUM_OP_BYTES_PLUS_SIZE = 1;
@@ -629,7 +629,8 @@ namespace Eval_ADF72xx_USB
                     }//if size not yet added
                                     
                     //If this condition is true we got what we want (ending condition)
-                    if ((iLen == m_iInLen && m_iInLen != 0) || iLen < m_iInLen)
+                    //  iLen 0 means the size is not known yet, so reading goes on.
+                    if ((iLen == m_iInLen && m_iInLen != 0) || (iLen != 0 && iLen < m_iInLen))
                     {
                         unknownDataSize = false;
                     }
@@ -795,7 +796,7 @@ namespace Eval_ADF72xx_USB
                         m_usbMon.AddRawText("\r\n");
                     }//m_usbMon
 
-                    if (iLen == 0 && iTemp > 0)
+                    if (iLen == 0 && m_iInLen > 0)
                     {
 
                         //find iLen if op1 received
@@ -829,7 +830,8 @@ namespace Eval_ADF72xx_USB
                     }//if size not yet added
 
                     //If this condition is true we got what we want (ending condition)
-                    if ((iLen == m_iInLen && m_iInLen != 0) || iLen < m_iInLen)
+                    //  iLen 0 means the size is not known yet, so reading goes on.
+                    if ((iLen == m_iInLen && m_iInLen != 0) || (iLen != 0 && iLen < m_iInLen))
                     {
                         unknownDataSize = false;
                     }

@@ -31,10 +31,14 @@ namespace Stubs
         readonly byte[] registers = new byte[256];
         readonly Queue<byte[]> messages = new Queue<byte[]>();
         readonly Stopwatch uptime = Stopwatch.StartNew();
-        byte[] current;                     //FTDI: the message being read, and how far
+        byte[] current;                     //the message being read, and how far
         int offset;
-        bool pause;                         //FTDI: the gap after a message read in full
+        bool pause;                         //FTDI: the gap after a packet read in full
         object owner;                       //FTDI: the FTDI object that has it open
+
+        //The most bytes of a message that one packet carries: one bulk IN transfer (Cypress), or
+        //  one run of the FTDI stream before a pause. Lower it to have messages come in pieces.
+        public int MaxPacketSize { get; set; } = 512;
 
         EvalBoard(bool cypress, int vid, int pid, string name)
         {
@@ -174,42 +178,59 @@ namespace Stubs
 
         internal bool HasMessage
         {
-            get { lock (messages) return messages.Count > 0; }
+            get { lock (messages) return current != null || messages.Count > 0; }
         }
 
-        //Cypress bulk IN: one whole message, or null
+        //Cypress bulk IN: the next packet of the current message, or null
         internal byte[] TakeMessage()
         {
             lock (messages)
-                return messages.Count > 0 ? messages.Dequeue() : null;
+            {
+                if (!HasMessage)
+                    return null;
+                byte[] packet = new byte[Math.Min(MaxPacketSize, Next().Length - offset)];
+                return Read(packet, packet.Length);
+            }
         }
 
-        //FTDI byte stream: at most count bytes of the current message, then one empty read
-        //  (the pause) before the next message.
+        //FTDI byte stream: at most count bytes of the current packet, then one empty read
+        //  (the pause) before the next packet.
         internal int ReadStream(byte[] buffer, int count)
         {
             lock (messages)
             {
-                if (current == null)
+                if (pause || !HasMessage)
                 {
-                    if (pause || messages.Count == 0)
-                    {
-                        pause = false;
-                        return 0;
-                    }
-                    current = messages.Dequeue();
-                    offset = 0;
+                    pause = false;
+                    return 0;
                 }
-                int n = Math.Min(count, current.Length - offset);
-                Array.Copy(current, offset, buffer, 0, n);
-                offset += n;
-                if (offset == current.Length)
-                {
-                    current = null;
-                    pause = true;
-                }
+                int n = Math.Min(count, Next().Length - offset);
+                n = Math.Min(n, MaxPacketSize - offset % MaxPacketSize);
+                Read(buffer, n);
+                pause = current == null || offset % MaxPacketSize == 0;
                 return n;
             }
+        }
+
+        //The message being read, taken from the queue when there is none
+        byte[] Next()
+        {
+            if (current == null)
+            {
+                current = messages.Dequeue();
+                offset = 0;
+            }
+            return current;
+        }
+
+        //Copies n bytes of the current message into buffer and moves on past them.
+        byte[] Read(byte[] buffer, int n)
+        {
+            Array.Copy(current, offset, buffer, 0, n);
+            offset += n;
+            if (offset == current.Length)
+                current = null;
+            return buffer;
         }
     }
 }

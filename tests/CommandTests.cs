@@ -90,6 +90,11 @@ namespace Eval_ADF72xx_USB.Tests
             Assert.Equal(0, dev.SPIRead(new byte[] { 0x20 }, 1, 20, ref rx, ref rxLen, true));
             Assert.Equal(data, rx);
             Assert.Equal(20, rxLen);
+
+            //A reply whose first packet is op1 alone: the length is read once op2 is in.
+            Board.MaxPacketSize = 1;
+            Assert.Equal(0, dev.SPIRead(new byte[] { 0x24 }, 1, 16, ref rx, ref rxLen));
+            Assert.Equal(data.Skip(4), rx);
         }
 
         [Fact]
@@ -138,6 +143,10 @@ namespace Eval_ADF72xx_USB.Tests
             string reply = null;
             Assert.Equal(0, dev.SendHumanCommand("23 00 02 00", ref reply));
             Assert.Equal("02 01 02 ", reply);
+
+            Board.MaxPacketSize = 1;
+            Assert.Equal(0, dev.SendHumanCommand("22 11 00", ref reply));
+            Assert.Equal("11 01 " + string.Concat(Enumerable.Repeat("00 ", 17)), reply);
         }
 
         [Fact]
