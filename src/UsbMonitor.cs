@@ -38,8 +38,9 @@ namespace Eval_ADF72xx_USB
                 }
             }
 
-            // Past 32000 characters the oldest 500 are dropped, keeping the history bounded.
-            if (strUsbText.Length > 32000)
+            // Past 32000 characters the oldest 500 are dropped, as often as it takes to come back
+            // under, keeping the history bounded.
+            while (strUsbText.Length > 32000)
             {
                 strUsbText = strUsbText.Substring(500);
             }
@@ -50,7 +51,7 @@ namespace Eval_ADF72xx_USB
         {
             strUsbText += strText;
 
-            if (strUsbText.Length > 32000)
+            while (strUsbText.Length > 32000)
             {
                 strUsbText = strUsbText.Substring(500);
             }
