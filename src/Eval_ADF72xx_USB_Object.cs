@@ -259,11 +259,10 @@ namespace Eval_ADF72xx_USB
             //else is FTDI device
             bool b_success = true;
             uint numBytesWritten = 0;
-            int bytes2Write = Convert.ToInt32(iTemp);
-            ftStatus = m_Eval_ADuCRFxx_USBdevice.Write(data, bytes2Write, ref numBytesWritten);
+            ftStatus = m_Eval_ADuCRFxx_USBdevice.Write(data, iTemp, ref numBytesWritten);
             // A short write counts as a failure. iTemp is left at the number of bytes actually
             // written.
-            if (ftStatus != FTDI.FT_STATUS.FT_OK || numBytesWritten != bytes2Write)
+            if (ftStatus != FTDI.FT_STATUS.FT_OK || numBytesWritten != iTemp)
             {
                 b_success = false;
             }
@@ -420,7 +419,6 @@ namespace Eval_ADF72xx_USB
                 //if alive, wait for it to end, then release it
                 if (m_thrUnsolicitedMessage.IsAlive)
                 {
-                    string sStatus = m_thrUnsolicitedMessage.ThreadState.ToString();
                     m_thrUnsolicitedMessage.Join();
                     m_thrUnsolicitedMessage = null;
                 }
@@ -1106,9 +1104,9 @@ namespace Eval_ADF72xx_USB
         {
             if (b_CypressDevice)
             {
-                ((CyBulkEndPoint)m_outEndPoint).TimeOut = iOutTimeout;
-                ((CyBulkEndPoint)m_inEndPoint).TimeOut = iInTimeout;
-                ((CyBulkEndPoint)m_interruptEndPoint).TimeOut = iInterruptTimeout;
+                m_outEndPoint.TimeOut = iOutTimeout;
+                m_inEndPoint.TimeOut = iInTimeout;
+                m_interruptEndPoint.TimeOut = iInterruptTimeout;
             }//Cypress
             
         }//SetUsbTimeouts
@@ -1485,14 +1483,12 @@ namespace Eval_ADF72xx_USB
         //  would be able to report the protocol back easily enough downwards.
         public int SendFirmwareCmd(eFIRMWARECMDS cmd, byte param, ref byte[] OutputRxData, ref int iRxLength)
         {
-            int iRet;
             byte[] SF_Cmd = new byte[2];
             SF_Cmd[0] = (byte)(cmd);
             SF_Cmd[1] = param;
 
             //Send as an SPI read operation with zero read length.
-            iRet = SPIRead(SF_Cmd, 2, 0, ref OutputRxData, ref iRxLength);
-            return iRet;
+            return SPIRead(SF_Cmd, 2, 0, ref OutputRxData, ref iRxLength);
         }//SendFirmwareCommand
         public int SendFirmwareCmd(byte cmd, byte param, ref byte[] OutputRxData, ref int iRxLength)
         {
@@ -1500,14 +1496,11 @@ namespace Eval_ADF72xx_USB
         }//SendFirmwareCmd
         public int SendFirmwareCmd(eFIRMWARECMDS cmd, ref byte[] OutputRxData, ref int iRxLength)
         {
-            int iRet;
-
             byte[] SF_Cmd = new byte[1];
             SF_Cmd[0] = (byte)(cmd);
 
             //Send as an SPI read operation with zero read length.
-            iRet = SPIRead(SF_Cmd, 1, 0, ref OutputRxData, ref iRxLength);
-            return iRet;
+            return SPIRead(SF_Cmd, 1, 0, ref OutputRxData, ref iRxLength);
 
         }//SendFirmwareCommand
         public int SendFirmwareCmd(byte cmd, ref byte[] OutputRxData, ref int iRxLength)
@@ -1575,7 +1568,7 @@ namespace Eval_ADF72xx_USB
                     m_usbMon.AddRawText($"{unsolicitedData[j]:X2} ");
 
                 if (iTemp >= 128)
-                    m_usbMon.AddRawText(string.Format("+...<additional " + (iTemp - 128).ToString("D") + " items skipped>"));
+                    m_usbMon.AddRawText("+...<additional " + (iTemp - 128).ToString("D") + " items skipped>");
 
                 m_usbMon.AddRawText("\r\n");
             }//m_usbMon
