@@ -550,16 +550,16 @@ namespace Eval_ADF72xx_USB
 
                 if (m_bHaveNewMessage)
                 {
-                    byte[] firmware_Version_Packet = new byte[(int)eSIZES.eXFERSIZE];
+                    byte[] receivedPacket = new byte[(int)eSIZES.eXFERSIZE];
 
                     iTemp = (int)eSIZES.eXFERSIZE;
-                    b_bytesTransferred = ReceiveData(ref firmware_Version_Packet, ref iTemp, false);
+                    b_bytesTransferred = ReceiveData(ref receivedPacket, ref iTemp, false);
                     if (b_CypressDevice)
                     {
                         if (iTemp > 0)
                         {
                             b_bytesTransferred = true;
-                            Array.Copy(firmware_Version_Packet, 0, inData, m_iInLen, iTemp);
+                            Array.Copy(receivedPacket, 0, inData, m_iInLen, iTemp);
                             m_iInLen = m_iInLen + iTemp;
                             m_bHaveNewMessage = false;
                         }
@@ -570,7 +570,7 @@ namespace Eval_ADF72xx_USB
                         // the bulk read, and the count grows by one to cover it.
                         b_bytesTransferred = true;
                         Array.Copy(firstByte, 0, inData, m_iInLen, 1);
-                        Array.Copy(firmware_Version_Packet, 0, inData, m_iInLen + 1, iTemp);
+                        Array.Copy(receivedPacket, 0, inData, m_iInLen + 1, iTemp);
                         m_iInLen = m_iInLen + iTemp + 1;
                         m_bHaveNewMessage = false;
                     }
@@ -583,7 +583,7 @@ namespace Eval_ADF72xx_USB
                         if( !b_CypressDevice)
                             m_usbMon.AddRawText($"{firstByte[0]:X2} ");
                         for (int j = 0; j < iTemp && j < 128; j++)
-                            m_usbMon.AddRawText($"{firmware_Version_Packet[j]:X2} ");
+                            m_usbMon.AddRawText($"{receivedPacket[j]:X2} ");
 
                         if (iTemp >= 128)
                             m_usbMon.AddRawText($"+...<additional {(iTemp - 128).ToString("D")} items skipped>");
@@ -753,16 +753,16 @@ namespace Eval_ADF72xx_USB
 
                 if (m_bHaveNewMessage)
                 {
-                    byte[] firmware_Version_Packet = new byte[(int)eSIZES.eXFERSIZE];
+                    byte[] receivedPacket = new byte[(int)eSIZES.eXFERSIZE];
 
                     iTemp = (int)eSIZES.eXFERSIZE;
-                    b_bytesTransferred = ReceiveData(ref firmware_Version_Packet, ref iTemp, false);
+                    b_bytesTransferred = ReceiveData(ref receivedPacket, ref iTemp, false);
                     if (b_CypressDevice)
                     {
                         if (iTemp > 0)
                         {
                             b_bytesTransferred = true;
-                            Array.Copy(firmware_Version_Packet, 0, inData, m_iInLen, iTemp);
+                            Array.Copy(receivedPacket, 0, inData, m_iInLen, iTemp);
                             m_iInLen = m_iInLen + iTemp;
                             m_bHaveNewMessage = false;
                         }
@@ -773,7 +773,7 @@ namespace Eval_ADF72xx_USB
                         // the rest of the packet.
                         b_bytesTransferred = true;
                         Array.Copy(firstByte, 0, inData, m_iInLen, 1);
-                        Array.Copy(firmware_Version_Packet, 0, inData, m_iInLen + 1, iTemp);
+                        Array.Copy(receivedPacket, 0, inData, m_iInLen + 1, iTemp);
                         m_iInLen = m_iInLen + iTemp + 1;
                         m_bHaveNewMessage = false;
                     }
@@ -786,7 +786,7 @@ namespace Eval_ADF72xx_USB
                         if (!b_CypressDevice)
                             m_usbMon.AddRawText($"{firstByte[0]:X2} ");
                         for (int j = 0; j < iTemp && j < 128; j++)
-                            m_usbMon.AddRawText($"{firmware_Version_Packet[j]:X2} ");
+                            m_usbMon.AddRawText($"{receivedPacket[j]:X2} ");
 
                         if (iTemp >= 128)
                             m_usbMon.AddRawText($"+...<additional {(iTemp - 128).ToString("D")} items skipped>");
@@ -1540,11 +1540,11 @@ namespace Eval_ADF72xx_USB
                 b_bytesTransferred = true;
                 //for ftdi devices the first byte was already read by the polling thread,
                 //  so put it in front of the rest of the packet.
-                byte[] firmware_Version_Packet = new byte[(int)eSIZES.eXFERSIZE];
-                ReceiveData(ref firmware_Version_Packet, ref iTemp, false);
+                byte[] receivedPacket = new byte[(int)eSIZES.eXFERSIZE];
+                ReceiveData(ref receivedPacket, ref iTemp, false);
 
                 Array.Copy(firstByte, 0, unsolicitedData, 0, 1);
-                Array.Copy(firmware_Version_Packet, 0, unsolicitedData, 1, iTemp);
+                Array.Copy(receivedPacket, 0, unsolicitedData, 1, iTemp);
                 iTemp++;
             }
             //normal case (something was transferred), 
@@ -1615,11 +1615,11 @@ namespace Eval_ADF72xx_USB
                 b_bytesTransferred = true;
                 //for ftdi devices the first byte was already read by the polling thread,
                 //  so put it in front of the rest of the packet.
-                byte[] firmware_Version_Packet = new byte[(int)eSIZES.eXFERSIZE];
-                ReceiveData(ref firmware_Version_Packet, ref iTemp, false);
+                byte[] receivedPacket = new byte[(int)eSIZES.eXFERSIZE];
+                ReceiveData(ref receivedPacket, ref iTemp, false);
 
                 Array.Copy(firstByte, 0, unsolicitedData, 0, 1);
-                Array.Copy(firmware_Version_Packet, 0, unsolicitedData, 1, iTemp);
+                Array.Copy(receivedPacket, 0, unsolicitedData, 1, iTemp);
                 iTemp++;
             }
             //normal case (something was transferred), 
