@@ -194,7 +194,7 @@ namespace Eval_ADF72xx_USB
                 m_usbMon.Dispose();
                 m_usbMon = null;
             }//m_usbMon != null
-        }//Reset Eval_ADF72xx_USB_Object
+        }//Reset_Device
 
         //===================================================================
         //The following group of functions are internally accessible ONLY
@@ -932,7 +932,7 @@ namespace Eval_ADF72xx_USB
                 // Example: passing 0x10002 selects the second FTDI device found.
                 m_deviceId = iExpectedPID & 0xFFFF; //use iExpectedPID as a device index
             }//is an ftdi device index.
-        }//SetVID
+        }//SetExpectedVidAndPid
 
         //Set Output and Input endpoints:
         //  IN endpoint addresses get the direction bit set.
@@ -949,7 +949,7 @@ namespace Eval_ADF72xx_USB
                 //INterrupt message
                 m_cinterruptEndPointAddr = (byte)(0x80 | interruptAddr);
             }
-        }//SetCypressEndPoints
+        }//SetEndPoints
 
 
         //Unsol msg msg receiver accessors
@@ -1097,7 +1097,7 @@ namespace Eval_ADF72xx_USB
             }
             //
             return 0;
-        }//OpenDevice
+        }//PrepareDevice
 
         //Set USB timeouts
         public void SetUsbTimeouts(uint iOutTimeout, uint iInTimeout, uint iInterruptTimeout)
@@ -1489,7 +1489,7 @@ namespace Eval_ADF72xx_USB
 
             //Send as an SPI read operation with zero read length.
             return SPIRead(SF_Cmd, 2, 0, ref OutputRxData, ref iRxLength);
-        }//SendFirmwareCommand
+        }//SendFirmwareCmd
         public int SendFirmwareCmd(byte cmd, byte param, ref byte[] OutputRxData, ref int iRxLength)
         {
             return SendFirmwareCmd((eFIRMWARECMDS)(cmd), param, ref OutputRxData, ref iRxLength);
@@ -1502,11 +1502,11 @@ namespace Eval_ADF72xx_USB
             //Send as an SPI read operation with zero read length.
             return SPIRead(SF_Cmd, 1, 0, ref OutputRxData, ref iRxLength);
 
-        }//SendFirmwareCommand
+        }//SendFirmwareCmd
         public int SendFirmwareCmd(byte cmd, ref byte[] OutputRxData, ref int iRxLength)
         {
             return SendFirmwareCmd((eFIRMWARECMDS)(cmd), ref OutputRxData, ref iRxLength);
-        }//SendFirmwareCommand
+        }//SendFirmwareCmd
 
         //Logger - populate the fields being returned with the information from the
         //Unsolicted endpoint
@@ -1538,8 +1538,6 @@ namespace Eval_ADF72xx_USB
                 // On FTDI the polling thread has already used up the first byte of the packet, so
                 // it is put back in front and counted in iTemp.
                 b_bytesTransferred = true;
-                //for ftdi devices the first byte was already read by the polling thread,
-                //  so put it in front of the rest of the packet.
                 byte[] receivedPacket = new byte[(int)eSIZES.eXFERSIZE];
                 ReceiveData(ref receivedPacket, ref iTemp, false);
 
@@ -1613,8 +1611,6 @@ namespace Eval_ADF72xx_USB
                 // On FTDI the polling thread has already read the first byte, so it is added in
                 // front here and iTemp is raised by one.
                 b_bytesTransferred = true;
-                //for ftdi devices the first byte was already read by the polling thread,
-                //  so put it in front of the rest of the packet.
                 byte[] receivedPacket = new byte[(int)eSIZES.eXFERSIZE];
                 ReceiveData(ref receivedPacket, ref iTemp, false);
 
