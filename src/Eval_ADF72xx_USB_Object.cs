@@ -1231,7 +1231,7 @@ namespace Eval_ADF72xx_USB
             // op2 0x01.
             opCmd |= (byte)(iOutLength & (int)(eOpByteMasks.OP1_LEN_MASK));
 
-            if (iOutLength > 15)
+            if (iOutLength > (int)eOpByteMasks.OP1_LEN_MASK)
             {
                 opCmd |= (byte)(eOpByteMasks.OP1_OP2_MASK);
                 op2 = (byte)(iOutLength >> 4);
@@ -1303,7 +1303,7 @@ namespace Eval_ADF72xx_USB
                 opCmd |= (byte)(eOpByteMasks.OP1_NOP_MASK);
             opCmd |= (byte)(iOutLength & (int)(eOpByteMasks.OP1_LEN_MASK));
 
-            if (iOutLength > 15)
+            if (iOutLength > (int)eOpByteMasks.OP1_LEN_MASK)
             {
                 opCmd |= (byte)(eOpByteMasks.OP1_OP2_MASK);
                 op2 = (byte)(iOutLength >> 4);
@@ -1370,7 +1370,7 @@ namespace Eval_ADF72xx_USB
                 opCmd |= (byte)(eOpByteMasks.OP1_NOP_MASK);
             opCmd |= (byte)(iOutLength & (int)(eOpByteMasks.OP1_LEN_MASK));
 
-            if (iOutLength > 15)
+            if (iOutLength > (int)eOpByteMasks.OP1_LEN_MASK)
             {
                 opCmd |= (byte)(eOpByteMasks.OP1_OP2_MASK);
                 op2 = (byte)(iOutLength >> 4);
@@ -1435,7 +1435,7 @@ namespace Eval_ADF72xx_USB
                 opCmd |= (byte)(eOpByteMasks.OP1_NOP_MASK);
             opCmd |= (byte)(iOutLength & (int)(eOpByteMasks.OP1_LEN_MASK));
 
-            if (iOutLength > 15)
+            if (iOutLength > (int)eOpByteMasks.OP1_LEN_MASK)
             {
                 opCmd |= (byte)(eOpByteMasks.OP1_OP2_MASK);
                 op2 = (byte)(iOutLength >> 4);
